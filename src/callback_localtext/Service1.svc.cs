@@ -1,0 +1,90 @@
+using System;
+using System.Collections;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Web;
+using System.Web.Script.Serialization;
+
+
+namespace callback_localtext
+{
+    public  class Service1 : IService1
+    {
+        /// <summary>
+        /// Logs the request twice (inbound URI and outbound API), forwards it, then writes the
+        /// reply to the spreadsheet and to both log rows.
+        /// </summary>
+        public string dropreq(Request request)
+        {
+
+            string inputResponse = string.Empty;
+            string outputResponse = string.Empty;
+            string apiUrl = "https://callbackapi.example/api/solus/callback_localtext_delrep";
+            string activityname = string.Empty;
+            string activityrecieved =string.Empty;
+            string stepcount = string.Empty;
+            APIRequest req=new APIRequest();
+            Hashtable has=new Hashtable();
+            DAL dl = new DAL();
+
+            string folderPath = @"E:\svcuser\callback_excel\";
+            try
+            {
+                ExcelLogger logger = new ExcelLogger(folderPath);
+                inputResponse = new JavaScriptSerializer().Serialize(request);
+
+                //send input response
+
+                DateTime date1 = DateTime.Now;
+                string sentresponse = date1.ToString("yyyy-MM-dd HH:mm:ss");
+
+                has.Clear();
+                has.Add("@RequestUri", HttpContext.Current.Request.Url.ToString());
+                has.Add("@RequestMessage", inputResponse);
+                
+                // The returned id is kept so the response can later be written to this same row.
+                int reqRes = dl.execute_sprc_with_return("sp_TPA_InsertServiceLog", has);
+                has.Clear();
+                has.Add("@RequestUri", apiUrl.ToString());
+                has.Add("@RequestMessage", inputResponse);
+                
+                // A second log row for the outbound call, holding the same payload under the API
+                // URL.
+                int API_logid = dl.execute_sprc_with_return("sp_TPA_InsertServiceLog", has);
+
+                //API CALL
+
+                req.callApi(apiUrl, inputResponse, ref outputResponse);
+                // Removes every "200_" occurrence, not only a leading one.
+                outputResponse = outputResponse.Replace("200_", "");
+
+                //send output response 
+                DateTime date2 = DateTime.Now;
+                string receivedresponse = date2.ToString("yyyy-MM-dd HH:mm:ss");
+
+                // The spreadsheet logger handles its own errors, so a failure there does not stop
+                // the database updates that follow.
+                logger.LogRequestResponse(inputResponse, outputResponse, apiUrl, sentresponse, receivedresponse);
+
+
+                has.Clear();
+                has.Add("@Id", reqRes);
+                has.Add("@ResMessage", outputResponse.ToString());
+                // Both log rows get the same response text.
+                dl.execute_sprc("SP_UpdateLogs", has);
+
+                has.Clear();
+                has.Add("@Id", API_logid);
+                has.Add("@ResMessage", outputResponse.ToString());
+                dl.execute_sprc("SP_UpdateLogs", has);
+
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+            return outputResponse;
+        }
+
+    }
+}
