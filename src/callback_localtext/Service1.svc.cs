@@ -19,7 +19,7 @@ namespace callback_localtext
 
             string inputResponse = string.Empty;
             string outputResponse = string.Empty;
-            string apiUrl = "https://callbackapi.example/api/solus/callback_localtext_delrep";
+            string apiUrl = System.Configuration.ConfigurationManager.AppSettings["apiUrl"] ?? "https://callbackapi.example/api/solus/callback_localtext_delrep";
             string activityname = string.Empty;
             string activityrecieved =string.Empty;
             string stepcount = string.Empty;
@@ -39,7 +39,7 @@ namespace callback_localtext
                 string sentresponse = date1.ToString("yyyy-MM-dd HH:mm:ss");
 
                 has.Clear();
-                has.Add("@RequestUri", HttpContext.Current.Request.Url.ToString());
+                has.Add("@RequestUri", System.ServiceModel.OperationContext.Current.IncomingMessageHeaders.To.ToString());
                 has.Add("@RequestMessage", inputResponse);
                 
                 // The returned id is kept so the response can later be written to this same row.
