@@ -43,13 +43,14 @@ namespace callback_localtext.Tests
             return rows;
         }
 
-        static void AssertBothLogRows(string marker, string reply)
+        static List<string[]> AssertBothLogRows(string marker, string reply)
         {
             var rows = LogRows(marker);
             Assert.Equal(2, rows.Count);
             Assert.EndsWith("/Service1.svc/ESB_callback_localtext_delrep", rows[0][0]);
             Assert.Equal(ApiUrl, rows[1][0]);
             Assert.All(rows, r => Assert.Equal(reply, r[2]));
+            return rows;
         }
 
         [Fact]
@@ -59,8 +60,7 @@ namespace callback_localtext.Tests
             string reply = Post("{\"targetId\":42,\"key_values\":{\"Membercode\":\"M1\"},\"profiles\":[{\"identity\":\"" + marker + "\"},{\"email\":\"b@example.com\"}]}");
 
             Assert.Equal("{\"Status\": \"Delivery report taken for target 42: 2 profiles\"}", reply);
-            AssertBothLogRows(marker, reply);
-            Assert.Contains("\"Membercode\":\"M1\"", LogRows(marker)[0][1]);
+            Assert.Contains("\"Membercode\":\"M1\"", AssertBothLogRows(marker, reply)[0][1]);
 
             string workbook = Path.Combine(RunDir, @"E:\svcuser\callback_excel\", $"Logs_{DateTime.Now:yyyyMMdd}.xlsx");
             using (var package = new ExcelPackage(new FileInfo(workbook)))
