@@ -73,10 +73,13 @@ namespace callback_localtext.Tests
         }
 
         [Fact]
-        public void PassesOnTheApisRefusalWithoutAStatusPrefix()
+        public void ReportsTheApisRefusalAsBadGatewayAndLogsIt()
         {
             string marker = Guid.NewGuid().ToString("N");
-            string reply = Post("{\"targetId\":0,\"profiles\":[{\"identity\":\"" + marker + "\"}]}");
+            var error = Assert.Throws<WebException>(() => Post("{\"targetId\":0,\"profiles\":[{\"identity\":\"" + marker + "\"}]}"));
+            var response = (HttpWebResponse)error.Response;
+            Assert.Equal(HttpStatusCode.BadGateway, response.StatusCode);
+            string reply = new JavaScriptSerializer().Deserialize<string>(new StreamReader(response.GetResponseStream()).ReadToEnd());
 
             Assert.Equal("The remote server returned an error: (400) Bad Request.", reply);
             AssertBothLogRows(marker, reply);

@@ -54,7 +54,10 @@ namespace callback_localtext
 
                 //API CALL
 
-                req.callApi(apiUrl, inputResponse, ref outputResponse);
+                // On failure callApi gives false and the exception message: that message is still
+                // logged below and returned, but under 502 Bad Gateway, not as a successful reply.
+                if (!req.callApi(apiUrl, inputResponse, ref outputResponse))
+                    System.ServiceModel.Web.WebOperationContext.Current.OutgoingResponse.StatusCode = System.Net.HttpStatusCode.BadGateway;
                 // Removes every "200_" occurrence, not only a leading one.
                 outputResponse = outputResponse.Replace("200_", "");
 
