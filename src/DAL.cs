@@ -15,7 +15,7 @@ public class DAL
     {
 
         string connectionString = ConfigurationManager.AppSettings["mycon"];
-        SqlConnection cnn = new SqlConnection(connectionString);
+        using SqlConnection cnn = new SqlConnection(connectionString);
         cnn.Open();
         SqlCommand cmd = new SqlCommand(spname, cnn);
         cmd.CommandType = CommandType.StoredProcedure;
@@ -35,8 +35,7 @@ public class DAL
     /// </summary>
     public int execute_sprc_with_return(string spname, Hashtable has)
     {
-        SqlConnection sql_connection;
-        sql_connection =new SqlConnection(ConfigurationManager.AppSettings["mycon"]);
+        using SqlConnection sql_connection =new SqlConnection(ConfigurationManager.AppSettings["mycon"]);
         sql_connection.Open();
         SqlCommand cmd = new SqlCommand(spname, sql_connection);
         cmd.CommandType = CommandType.StoredProcedure;
