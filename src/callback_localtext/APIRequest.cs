@@ -41,9 +41,9 @@ namespace callback_localtext
                 #region Postu gondermek
                 // GetResponse throws WebException for error statuses such as 404 or 500, so those
                 // reach the catch and carry only the message.
-                HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+                using HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
                 var statusCode = (int)httpWebResponse.StatusCode;
-                StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream(), Encoding.UTF8);
+                using StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream(), Encoding.UTF8);
                 var str = streamReader.ReadToEnd();
                 // On success the result is the status code, an underscore, then the body, so 200
                 // with body "ok" gives "200_ok".
