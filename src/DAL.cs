@@ -3,7 +3,6 @@ using System.Collections;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
-using System.Data.SqlClient;
 
 public class DAL
 {
@@ -46,8 +45,7 @@ public class DAL
         }
         var result = cmd.ExecuteScalar();
         sql_connection.Close();
-        int k = Convert.ToInt32(result);
-        return k;
+        return Convert.ToInt32(result);
 
     }
 
