@@ -9,11 +9,11 @@ namespace callback_localtext
 {
     class APIRequest
     {
-        public Boolean callApi(string url,string requestXML,ref string responseXML)
+        public Boolean callApi(string url,string requestJson,ref string responseText)
         {
             /* 
-                Ruturns  true and responseXML will be status and response 
-                Ruturns  fale and responseXML is exception message
+                Ruturns  true and responseText will be status and response 
+                Ruturns  fale and responseText is exception message
              */
             try
             {
@@ -22,10 +22,9 @@ namespace callback_localtext
                 httpWebRequest.Method = "POST";
                 httpWebRequest.ProtocolVersion = HttpVersion.Version11;
                 httpWebRequest.ContentType = "application/json";
-                string postData = requestXML;
                 // The length must be the UTF-8 byte count, not the character count: "é" is 1
                 // character but 2 bytes.
-                httpWebRequest.ContentLength = Encoding.UTF8.GetByteCount(postData);
+                httpWebRequest.ContentLength = Encoding.UTF8.GetByteCount(requestJson);
                 // 300000 ms is 5 minutes, for both the request stream and the response.
                 httpWebRequest.Timeout = 300000;
                 httpWebRequest.Proxy = null;
@@ -33,7 +32,7 @@ namespace callback_localtext
                 {
                     if (stream == null)
                         return false;
-                    byte[] data = Encoding.UTF8.GetBytes(postData);
+                    byte[] data = Encoding.UTF8.GetBytes(requestJson);
                     stream.Write(data, 0, data.Length);
                     stream.Close();
                 }
@@ -47,14 +46,14 @@ namespace callback_localtext
                 var str = streamReader.ReadToEnd();
                 // On success the result is the status code, an underscore, then the body, so 200
                 // with body "ok" gives "200_ok".
-                responseXML = statusCode.ToString() + "_" + str;
+                responseText = statusCode.ToString() + "_" + str;
                 #endregion
                 return true;
             }
             catch(Exception er)
             {
                 // On failure there is no status prefix, only the exception text.
-                responseXML = er.Message;
+                responseText = er.Message;
                 return false;
             }
         }
