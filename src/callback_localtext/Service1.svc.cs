@@ -20,9 +20,6 @@ namespace callback_localtext
             string inputResponse = string.Empty;
             string outputResponse = string.Empty;
             string apiUrl = System.Configuration.ConfigurationManager.AppSettings["apiUrl"] ?? "https://callbackapi.example/api/solus/callback_localtext_delrep";
-            string activityname = string.Empty;
-            string activityrecieved =string.Empty;
-            string stepcount = string.Empty;
             APIRequest req=new APIRequest();
             Hashtable has=new Hashtable();
             DAL dl = new DAL();
@@ -35,8 +32,7 @@ namespace callback_localtext
 
                 //send input response
 
-                DateTime date1 = DateTime.Now;
-                string sentresponse = date1.ToString("yyyy-MM-dd HH:mm:ss");
+                string sentTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
                 has.Clear();
                 has.Add("@RequestUri", System.ServiceModel.OperationContext.Current.IncomingMessageHeaders.To.ToString());
@@ -45,7 +41,7 @@ namespace callback_localtext
                 // The returned id is kept so the response can later be written to this same row.
                 int reqRes = dl.execute_sprc_with_return("sp_TPA_InsertServiceLog", has);
                 has.Clear();
-                has.Add("@RequestUri", apiUrl.ToString());
+                has.Add("@RequestUri", apiUrl);
                 has.Add("@RequestMessage", inputResponse);
                 
                 // A second log row for the outbound call, holding the same payload under the API
@@ -62,23 +58,22 @@ namespace callback_localtext
                 outputResponse = outputResponse.Replace("200_", "");
 
                 //send output response 
-                DateTime date2 = DateTime.Now;
-                string receivedresponse = date2.ToString("yyyy-MM-dd HH:mm:ss");
+                string receivedTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
                 // The spreadsheet logger handles its own errors, so a failure there does not stop
                 // the database updates that follow.
-                logger.LogRequestResponse(inputResponse, outputResponse, apiUrl, sentresponse, receivedresponse);
+                logger.LogRequestResponse(inputResponse, outputResponse, apiUrl, sentTime, receivedTime);
 
 
                 has.Clear();
                 has.Add("@Id", reqRes);
-                has.Add("@ResMessage", outputResponse.ToString());
+                has.Add("@ResMessage", outputResponse);
                 // Both log rows get the same response text.
                 dl.execute_sprc("SP_UpdateLogs", has);
 
                 has.Clear();
                 has.Add("@Id", API_logid);
-                has.Add("@ResMessage", outputResponse.ToString());
+                has.Add("@ResMessage", outputResponse);
                 dl.execute_sprc("SP_UpdateLogs", has);
 
             }
