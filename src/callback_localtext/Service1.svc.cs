@@ -39,7 +39,7 @@ namespace callback_localtext
                 has.Add("@RequestMessage", inputResponse);
                 
                 // The returned id is kept so the response can later be written to this same row.
-                int reqRes = dl.execute_sprc_with_return("sp_TPA_InsertServiceLog", has);
+                int request_logid = dl.execute_sprc_with_return("sp_TPA_InsertServiceLog", has);
                 has.Clear();
                 has.Add("@RequestUri", apiUrl);
                 has.Add("@RequestMessage", inputResponse);
@@ -66,7 +66,7 @@ namespace callback_localtext
 
 
                 has.Clear();
-                has.Add("@Id", reqRes);
+                has.Add("@Id", request_logid);
                 has.Add("@ResMessage", outputResponse);
                 // Both log rows get the same response text.
                 dl.execute_sprc("SP_UpdateLogs", has);
